@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary>
+/// Controls the base, which is looked up through the play field.
+/// </summary>
+internal class BaseEntityController : AbstractEntityController
+{
+	[SerializeField] private bool onlyMoveWhileMarkerIsAcknowledged = true;
+
+	#region MonoBehaviour
+	
+	protected void Start() {
+			
+		this.controllableEntity = this.gameManager.PlayField.BaseEntity.GetComponent<ControllableEntity>();
+	}
+
+	protected override void Update() {
+
+		// Skipping base.Update here also means InUse and the target pose are not updated.
+		if (this.onlyMoveWhileMarkerIsAcknowledged && !this.controlMarker.Acknowledged) {
+
+			return;
+		}
+
+		base.Update();
+	}
+	
+	#endregion
+}
