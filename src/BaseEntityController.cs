@@ -16,6 +16,9 @@ internal class BaseEntityController : AbstractEntityController
 
 	protected override void Update() {
 
+		// Looked up each frame, so the base of a new play field is controlled after a restart.
+		this.controllableEntity = this.gameManager.PlayField.BaseEntity.GetComponent<ControllableEntity>();
+
 		// Skipping base.Update here also means InUse and the target pose are not updated.
 		if (this.onlyMoveWhileMarkerIsAcknowledged && !this.controlMarker.Acknowledged) {
 

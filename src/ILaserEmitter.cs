@@ -1,0 +1,6 @@
+/// <summary>
+/// Anything on the play field that sends out lasers once a game update.
+/// </summary>
+public interface ILaserEmitter {
+	void EmitLaser();
+}
