@@ -91,6 +91,7 @@ public class LaserEmitter : MonoBehaviour, ILaserEmitter {
 				return hit1.distance.CompareTo(hit2.distance);
 			});
 
+			bool stopped = false;
 			foreach (RaycastHit hit in hits) {
 				Transform parentTransform = hit.transform;
 
@@ -105,8 +106,11 @@ public class LaserEmitter : MonoBehaviour, ILaserEmitter {
 
 				if (laserThread.CheckIfShouldBeIgnored(hit.transform, entity)) continue;
 
-				if (entity.LaserHit(laserThread, hit)) break;
+				if (stopped = entity.LaserHit(laserThread, hit)) break;
 			}
+
+			// A beam that no hit stopped carries on past them all, as if nothing was hit.
+			if (!stopped) laserThread.AddPosition(laserThread.CurrentPosition + laserThread.CurrentDirection * 100, Vector3.zero);
 
 			// Otherwise a receiver that set a new position and direction continues the trace from
 			// there.

@@ -116,7 +116,7 @@ namespace UnityEngine {
 
 	public abstract class Collider : Component {
 		public bool enabled = true;
-		/// <summary>The first hit of a ray that starts outside the collider.</summary>
+		/// <summary>The first hit of a ray that starts outside the collider (on its surface counts as inside).</summary>
 		internal abstract bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit);
 	}
 
@@ -132,7 +132,7 @@ namespace UnityEngine {
 			bool inside = true;
 			for (int i = 0; i < 3; i++) {
 				float half = size[i] / 2f;
-				inside &= Mathf.Abs(o[i]) < half;
+				inside &= Mathf.Abs(o[i]) <= half + 1e-4f;
 				if (Mathf.Abs(d[i]) < 1e-9f) {
 					if (Mathf.Abs(o[i]) > half) return false;
 					continue;
@@ -164,7 +164,7 @@ namespace UnityEngine {
 			float r = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z));
 			Vector3 fromMiddle = origin - middle, d = direction.normalized;
 			float b = Vector3.Dot(fromMiddle, d), discriminant = b * b - fromMiddle.sqrMagnitude + r * r;
-			if (fromMiddle.sqrMagnitude <= r * r || discriminant < 0f || -b - Mathf.Sqrt(discriminant) < 0f) return false;
+			if (fromMiddle.magnitude <= r + 1e-4f || discriminant < 0f || -b - Mathf.Sqrt(discriminant) < 0f) return false;
 			hit.distance = -b - Mathf.Sqrt(discriminant);
 			hit.point = origin + d * hit.distance;
 			hit.normal = (hit.point - middle).normalized;
