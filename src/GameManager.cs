@@ -453,6 +453,12 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public void OnGUI()
     {
+        // Development builds show the game's and the tracker's debug read-outs.
+        if (Debug.isDebugBuild && playField != null)
+        {
+            GUI.Label(new Rect(0, 0, Screen.width, Screen.height / 2), GetDebugString() + "\n" + arManager.GetDebugString());
+        }
+
         if (!CanExitTheGame)
         {
             return;
