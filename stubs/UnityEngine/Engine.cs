@@ -301,7 +301,7 @@ namespace UnityEngine {
 
 		#region Text screen
 		/// <summary>What the screen shows now: the last frame's GUI texts, then every active object
-		/// in the camera's picture with an enabled renderer or a text, and every beam's line.</summary>
+		/// in the camera's picture with an enabled renderer or a text, and every beam's line that has a width.</summary>
 		public static string ScreenText() {
 			StringBuilder screen = new StringBuilder();
 			screen.AppendLine("--- screen at " + Time.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)
@@ -312,12 +312,13 @@ namespace UnityEngine {
 				Renderer renderer = go.GetComponent<Renderer>();
 				TextMesh textMesh = go.GetComponent<TextMesh>();
 				if (textMesh == null && (renderer == null || !renderer.enabled)) continue;
+				LineRenderer line = renderer as LineRenderer;
+				if (line != null && line.startWidth <= 0f && line.endWidth <= 0f) continue;
 				Vector3 view = Camera.main ? Camera.main.WorldToViewportPoint(go.transform.position) : Vector3.zero;
-				if (!(renderer is LineRenderer) && (view.x < 0f || view.x > 1f || view.y < 0f || view.y > 1f || view.z <= 0f)) continue;
+				if (line == null && (view.x < 0f || view.x > 1f || view.y < 0f || view.y > 1f || view.z <= 0f)) continue;
 				screen.Append(go.name + " at " + go.transform.position);
 				if (go.transform.lossyScale != Vector3.one) screen.Append(" scale " + go.transform.lossyScale);
 				if (textMesh != null) screen.Append(" text \"" + textMesh.text + "\"");
-				LineRenderer line = renderer as LineRenderer;
 				if (line != null)
 					screen.Append(" line " + string.Join(" -> ", line.positions.Select(p => (line.useWorldSpace ? p : go.transform.TransformPoint(p)).ToString())));
 				screen.AppendLine();
