@@ -14,13 +14,12 @@ namespace jp.nyatla.nyartoolkit.cs.core {
 	}
 
 	public class NyARDoubleMatrix44 {
-		public double m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+		public double m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23;
 
 		internal void Set(Matrix4x4 m) {
 			m00 = m.m00; m01 = m.m01; m02 = m.m02; m03 = m.m03;
 			m10 = m.m10; m11 = m.m11; m12 = m.m12; m13 = m.m13;
 			m20 = m.m20; m21 = m.m21; m22 = m.m22; m23 = m.m23;
-			m30 = m.m30; m31 = m.m31; m32 = m.m32; m33 = m.m33;
 		}
 		internal NyARDoubleMatrix44 Copy() { return (NyARDoubleMatrix44)MemberwiseClone(); }
 		internal Vector3 Column(int i) {

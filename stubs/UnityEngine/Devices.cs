@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's time, input, application, audio, debug, webcam and physics
 // classes; the devices answer as the session (Engine's settings) says.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,7 +7,6 @@ namespace UnityEngine {
 	public static class Time {
 		public static float deltaTime { get { return 1f / 30f; } }
 		public static float time { get { return Engine.FrameCount * deltaTime; } }
-		public static int frameCount { get { return Engine.FrameCount; } }
 	}
 
 	public static class Input {
@@ -27,11 +25,9 @@ namespace UnityEngine {
 		public static bool GetMouseButton(int button) { return down.Contains("mouse " + button); }
 	}
 
-	public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+	public enum UserAuthorization { WebCam = 1 }
 
-	public class AsyncOperation {
-		public bool isDone { get { return true; } }
-	}
+	public class AsyncOperation { }
 
 	public static class Application {
 		internal static bool authorized;
@@ -50,7 +46,6 @@ namespace UnityEngine {
 		/// <summary>False, as in a release player, unless a test sets it.</summary>
 		public static bool isDebugBuild { get; set; }
 		public static void Log(object message) { Engine.Out.WriteLine(message); }
-		public static void LogWarning(object message) { Engine.Out.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Engine.Out.WriteLine("Error: " + message); }
 	}
 
@@ -66,23 +61,15 @@ namespace UnityEngine {
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public bool loop;
-		[NonSerialized] bool playing;
-
-		public bool isPlaying { get { return playing; } }
-		public void Play() {
-			playing = true;
-			Announce(clip);
-		}
-		public void Stop() { playing = false; }
+		public void Play() { Announce(clip); }
+		public void Stop() { }
 		public void PlayOneShot(AudioClip oneShot) { Announce(oneShot); }
 		static void Announce(AudioClip played) {
 			if (played != null && AudioListener.volume > 0f) Engine.Out.WriteLine("Sound: " + played.name);
 		}
 	}
 
-	public struct WebCamDevice {
-		public string name { get; internal set; }
-	}
+	public struct WebCamDevice { }
 
 	public class WebCamTexture : Texture {
 		bool isPlayingNow;
@@ -91,11 +78,9 @@ namespace UnityEngine {
 			this.requestedWidth = requestedWidth;
 			this.requestedHeight = requestedHeight;
 		}
-		public int requestedWidth { get; set; }
-		public int requestedHeight { get; set; }
-		public bool isPlaying { get { return isPlayingNow; } }
+		public int requestedWidth { get; }
+		public int requestedHeight { get; }
 		public void Play() { isPlayingNow = true; }
-		public void Stop() { isPlayingNow = false; }
 		/// <summary>Whether the playing camera sees the marker with this pattern lying on the
 		/// table, and its pose in the world (its up axis is the marker's normal).</summary>
 		public bool Sees(string pattern, out Vector3 position, out Quaternion rotation) {
@@ -103,7 +88,7 @@ namespace UnityEngine {
 		}
 		/// <summary>One stand-in webcam, unless the session says there is none.</summary>
 		public static WebCamDevice[] devices {
-			get { return Engine.WebcamConnected ? new[] { new WebCamDevice { name = "Stand-in webcam" } } : new WebCamDevice[0]; }
+			get { return Engine.WebcamConnected ? new[] { new WebCamDevice() } : new WebCamDevice[0]; }
 		}
 	}
 

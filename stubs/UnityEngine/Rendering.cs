@@ -53,7 +53,7 @@ namespace UnityEngine {
 		public bool useWorldSpace = true;
 		internal List<Vector3> positions = new List<Vector3>();
 		public float startWidth, endWidth;
-		public Color startColor, endColor;
+		public Color startColor;
 
 		public void SetVertexCount(int count) {
 			while (positions.Count < count) positions.Add(Vector3.zero);
@@ -61,7 +61,7 @@ namespace UnityEngine {
 		}
 		public void SetPosition(int index, Vector3 position) { positions[index] = position; }
 		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+		public void SetColors(Color start, Color end) { startColor = start; }
 	}
 
 	public class TextMesh : Component {
@@ -76,7 +76,6 @@ namespace UnityEngine {
 
 		/// <summary>A system that stops looping finishes startLifetime seconds later.</summary>
 		public bool loop {
-			get { return looping; }
 			set {
 				if (looping && !value) stopsAt = Time.time + startLifetime;
 				looping = value;
@@ -122,7 +121,7 @@ namespace UnityEngine {
 		public static int height { get { return 480; } }
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { MiddleCenter = 4 }
 
 	public class GUIContent {
 		public string text;
