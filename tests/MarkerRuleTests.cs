@@ -8,8 +8,12 @@ public class MarkerRuleTests {
 	static void Start(bool dev, bool skip, bool allow) {
 		Play.Start(() => {
 			Debug.isDebugBuild = dev;
-			Scene.Set(Play.Game, "debugSkipConsole", skip, "debugAllowNonConsoleMarkersInMenuState", allow);
+			Scene.Set(Play.Game, "debugSkipConsole", skip, "debugAllowNonConsoleMarkersInMenuState", allow, "debugGameOverDeactivated", true);
 		});
+	}
+	static bool SurvivesLastOrb() {
+		for (int hit = 0; hit < 4; hit++) Play.Game.PlayField.BaseEntity.HitByEnemy(null);
+		return !Play.Game.GameOver;
 	}
 
 	static Vector3 OnTable(Vector3 point) {
@@ -64,6 +68,8 @@ public class MarkerRuleTests {
 		Start(true, true, false);
 		Play.Run("show origin 0 0\nwait 7");
 		Assert.Same(Play.Game.PlayState, Play.Game.CurrentState);
+		Assert.Contains("Control Markers: 0/3\nStatePlay", Engine.ScreenText());
+		Assert.True(SurvivesLastOrb());
 		Start(true, false, true);
 		Play.Run("show origin 0 0\nshow mirror -4 -6\nwait 0.2");
 		Assert.True(Marker("mirror").Detected);
@@ -72,5 +78,7 @@ public class MarkerRuleTests {
 		Play.Run("show origin 0 0\nshow mirror -4 -6\nwait 7");
 		Assert.False(Marker("mirror").Detected);
 		Assert.Same(Play.Game.BeforeStartState, Play.Game.CurrentState);
+		Assert.DoesNotContain("Control Markers", Engine.ScreenText());
+		Assert.False(SurvivesLastOrb());
 	}
 }
