@@ -170,11 +170,15 @@ namespace UnityEngine {
 				Component component = (Component)o;
 				component.owner.components.Remove(component);
 				component.destroyed = true;
+				behaviours.Remove(component as MonoBehaviour);
 				return;
 			}
 			foreach (Transform child in go.transform) DestroyNow(child.gameObject);
 			if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
-			foreach (Component component in go.components) component.destroyed = true;
+			foreach (Component component in go.components) {
+				component.destroyed = true;
+				behaviours.Remove(component as MonoBehaviour);
+			}
 			go.destroyed = true;
 			objects.Remove(go);
 		}
@@ -307,6 +311,7 @@ namespace UnityEngine {
 			screen.AppendLine("--- screen at " + Time.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)
 				+ " s, picture flipped: " + pictureFlip + " ---");
 			foreach (string text in lastGui) screen.AppendLine(text);
+			Camera camera = Camera.main;
 			foreach (GameObject go in objects) {
 				if (!go.InScene || !go.activeInHierarchy) continue;
 				Renderer renderer = go.GetComponent<Renderer>();
@@ -314,7 +319,7 @@ namespace UnityEngine {
 				if (textMesh == null && (renderer == null || !renderer.enabled)) continue;
 				LineRenderer line = renderer as LineRenderer;
 				if (line != null && line.startWidth <= 0f && line.endWidth <= 0f) continue;
-				Vector3 view = Camera.main ? Camera.main.WorldToViewportPoint(go.transform.position) : Vector3.zero;
+				Vector3 view = camera ? camera.WorldToViewportPoint(go.transform.position) : Vector3.zero;
 				if (line == null && (view.x < 0f || view.x > 1f || view.y < 0f || view.y > 1f || view.z <= 0f)) continue;
 				screen.Append(go.name + " at " + go.transform.position);
 				if (go.transform.lossyScale != Vector3.one) screen.Append(" scale " + go.transform.lossyScale);
