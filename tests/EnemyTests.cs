@@ -10,6 +10,16 @@ public class EnemyTests {
 	/// <summary>The enemies that came since the last call.</summary>
 	static EnemyEntity[] New(HashSet<EnemyEntity> seen) { return Play.All<EnemyEntity>().Where(seen.Add).ToArray(); }
 
+	/// <summary>No enemy comes just before time t, count come just after it.</summary>
+	static EnemyEntity[] WaveAt(float t, int count, HashSet<EnemyEntity> seen) {
+		Look.Until(t - 0.05f);
+		Assert.Empty(New(seen));
+		Look.Until(t + 0.05f);
+		EnemyEntity[] wave = New(seen);
+		Assert.Equal(count, wave.Length);
+		return wave;
+	}
+
 	static bool OnSpawnLine(Vector3 p, float distance) {
 		return Mathf.Abs(Mathf.Abs(p.x) - 8 - distance) < 0.01f || Mathf.Abs(Mathf.Abs(p.z) - 6.5f - distance) < 0.01f;
 	}
@@ -18,25 +28,13 @@ public class EnemyTests {
 	public void PlannedWavesSpawnOnTimeInTheirFormations() {
 		Play.StartGame(Look.Health(20));
 		HashSet<EnemyEntity> seen = new HashSet<EnemyEntity>();
-		Look.Until(2.95f);
-		Assert.Empty(New(seen));
-		Look.Until(3.05f);
-		Vector3[] line = New(seen).Select(e => e.transform.localPosition).ToArray();
-		Assert.Equal(3, line.Length);
+		Vector3[] line = WaveAt(3, 3, seen).Select(e => e.transform.localPosition).ToArray();
 		Assert.True(OnSpawnLine(line[0], 2));
 		Assert.Equal(1.5f, Vector3.Distance(line[0], line[1]), 3);
 		Assert.Equal(1.5f * 1.5f, Vector3.Dot(line[1] - line[0], line[2] - line[1]), 3);
-		Look.Until(17.95f);
-		Assert.Empty(New(seen));
-		Look.Until(18.05f);
-		EnemyEntity[] scattered = New(seen);
-		Assert.Equal(3, scattered.Length);
+		EnemyEntity[] scattered = WaveAt(18, 3, seen);
 		Assert.All(scattered, e => Assert.True(OnSpawnLine(e.transform.localPosition, 2)));
-		Look.Until(32.95f);
-		Assert.Empty(New(seen));
-		Look.Until(33.05f);
-		Vector3[] swarm = New(seen).Select(e => e.transform.localPosition).ToArray();
-		Assert.Equal(4, swarm.Length);
+		Vector3[] swarm = WaveAt(33, 4, seen).Select(e => e.transform.localPosition).ToArray();
 		Assert.True(OnSpawnLine(swarm[0], 3.5f));
 		Assert.All(swarm, p => Assert.True(Look.Near(p, swarm[0].x, swarm[0].z, 1.5f)));
 		// The trail's size goes by the health level (wave 2: health 0), as EnemyFactory notes.
