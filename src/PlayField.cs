@@ -136,13 +136,16 @@ public class PlayField : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Takes the beam's damage per second, scaled by the frame's time as the enemy scales it.
+    /// </summary>
     public void EnemyHitByLaser(float damage)
     {
-        damageDealt += damage;
+        damageDealt += damage * Time.deltaTime;
     }
 
     /// <summary>
-    /// The game is won once every expected enemy has died.
+    /// The game is won once every expected enemy has died, unless the base died before.
     /// </summary>
     public void EnemyDied(EnemyEntity enemy, bool wasKilled)
     {
@@ -152,7 +155,7 @@ public class PlayField : MonoBehaviour
             killedEnemies++;
         }
 
-        if (diedEnemies >= TotalEnemyCount)
+        if (diedEnemies >= TotalEnemyCount && baseEntity.Health > 0)
         {
             gameManager.GameOver = true;
             Debug.Log("Game won!");

@@ -70,19 +70,24 @@ public class EnemyTests {
 		Assert.Contains("killed/died/expected: 1/1/", Play.Game.PlayField.GetDebugString());
 		Look.Until(12);
 		Assert.Contains("killed/died/expected: 3/3/", Play.Game.PlayField.GetDebugString());
+		Assert.InRange(float.Parse(Play.Game.PlayField.GetDebugString().Split(' ').Last()), 2.95f, 3.2f);
 	}
 
 	[Fact]
 	public void EnemiesAtTheBaseEatItsOrbsAndTheLastEndsTheGame() {
-		StringWriter output = Play.StartGame();
+		// Nine orbs: the last enemy eats the last one (one dies in the wizard's beam on the way).
+		StringWriter output = Play.StartGame(Look.Health(9));
 		BaseEntity wizard = Play.Game.PlayField.BaseEntity;
-		while (wizard.Health == 4 && Time.time < 60) Play.Run("wait 0.1");
-		Assert.Equal(3, wizard.Health);
+		while (wizard.Health == 9 && Time.time < 60) Play.Run("wait 0.1");
+		Assert.Equal(8, wizard.Health);
 		Assert.Single(Play.All<HealthOrb>(), o => o.IsDead);
 		Assert.Contains("Sound: monster eats wizard", output.ToString());
 		Assert.False(Play.Game.GameOver);
-		while (wizard.Health > 0 && Time.time < 60) Play.Run("wait 0.5");
+		while (wizard.Health > 0 && Time.time < 80) Play.Run("wait 0.5");
+		Play.Run("wait 1");
 		Assert.True(Play.Game.GameOver);
+		Assert.Contains("killed/died/expected: 1/10/10", Play.Game.PlayField.GetDebugString());
+		Assert.DoesNotContain("Game won!", output.ToString());
 	}
 
 	[Fact]
