@@ -1,5 +1,6 @@
 /// <summary>
-/// Development shortcut: starts a new game on the first AR update, with no console.
+/// Development shortcut: starts a new game on the first AR update, with no console. A console
+/// laid later opens the menu, as in the normal flow.
 /// </summary>
 public class StateSkipConsoleInitialization : State
 {
@@ -7,6 +8,11 @@ public class StateSkipConsoleInitialization : State
 
     public override void AfterARUpdate()
     {
+        if (arConsoleManager.ConsoleActive)
+        {
+            gameManager.SwitchToState(gameManager.MenuState);
+            return;
+        }
         if (gameStarted)
         {
             return;

@@ -66,7 +66,9 @@ public class MarkerRuleTests {
 	[Fact]
 	public void DebugSwitchesWorkOnlyInADevelopmentBuild() {
 		Start(true, true, false);
-		Play.Run("show origin 0 0\nwait 7");
+		Play.Run("show origin 0 0\nwait 2\n" + Play.Console(-18) + "wait 1");
+		Assert.Same(Play.Game.MenuState, Play.Game.CurrentState);
+		Play.Run(Play.TakeConsoleAway + "wait 7.5");
 		Assert.Same(Play.Game.PlayState, Play.Game.CurrentState);
 		Assert.Contains("Control Markers: 0/3\nStatePlay", Engine.ScreenText());
 		Assert.True(SurvivesLastOrb());
