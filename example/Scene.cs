@@ -59,7 +59,9 @@ public static class Scene {
 		Add<ARConsoleManager>(new GameObject("AR Console Manager"),
 			"defaultButtonPrefab", Prefab(Shape("Button", null, Vector3.zero, Vector3.one, Color.blue)),
 			"defaultHighlightButtonPrefab", Prefab(Shape("Highlight", null, Vector3.zero, Vector3.one, Color.yellow)));
-		Add<GameManager>(new GameObject("Game Manager"), "playfieldPrefab", PlayField(line), "timeToShowNextWaveIndicator", 2f);
+		// The debug switches, ticked here as in the inspector, work only in a development build.
+		Add<GameManager>(new GameObject("Game Manager"), "playfieldPrefab", PlayField(line), "timeToShowNextWaveIndicator", 2f,
+			"debugSkipConsole", false, "debugGameOverDeactivated", false, "debugAllowNonConsoleMarkersInMenuState", false);
 		GameObject sound = new GameObject("Sound Manager");
 		sound.AddComponent<AudioSource>();
 		Add<SoundManager>(sound, "monsterAppearsClips", new[] { new AudioClip("monster appears"), new AudioClip("big monster appears") },
@@ -84,7 +86,8 @@ public static class Scene {
 		Add<LaserEmitter>(wizard, "lineRendererPrefab", line.GetComponent<LineRenderer>());
 		Add<BaseEntity>(wizard, "wizardGameObject", Shape("Wizard", wizard.transform, new Vector3(0f, 0.5f, 0f), Vector3.one, Color.blue),
 			"startHealth", 4, "healthOrbPrefab", orb.GetComponent<HealthOrb>(), "healthOrbContainer", orbs.transform,
-			"healthOrbDistance", 1f, "healthOrbRotationSpeed", 1f, "healthOrbFloatDistance", 0.1f, "healthOrbFloatAngleMultiplier", 3f);
+			"healthOrbDistance", 1f, "healthOrbRotationSpeed", 1f, "healthOrbFloatDistance", 0.1f, "healthOrbFloatAngleMultiplier", 3f,
+			"debugContinuousLaserUpdate", false);
 		Add<Entity>(wizard, "receiverBehaviour", global::Entity.ReceiverBehaviour.IgnoreLaser);
 		wizard.AddComponent<ControllableEntity>();
 		GameObject floor = Shape("Floor", field.transform, Vector3.zero, new Vector3(16f, 0.01f, 13f), Color.gray);

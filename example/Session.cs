@@ -9,6 +9,7 @@ using UnityEngine;
 public static class Session {
 	public static void Main(string[] args) {
 		Engine.Reset();
+		Debug.isDebugBuild = Environment.GetEnvironmentVariable("DEVELOPMENT_BUILD") == "1";
 		Scene.Build();
 		Run(args.Length > 0 ? new StreamReader(args[0]) : Console.In);
 	}
