@@ -84,7 +84,6 @@ public class EnemyTests {
 		Assert.Contains("Sound: monster eats wizard", output.ToString());
 		Assert.False(Play.Game.GameOver);
 		while (wizard.Health > 0 && Time.time < 80) Play.Run("wait 0.5");
-		Play.Run("wait 1");
 		Assert.True(Play.Game.GameOver);
 		Assert.Contains("killed/died/expected: 1/10/10", Play.Game.PlayField.GetDebugString());
 		Assert.DoesNotContain("Game won!", output.ToString());
