@@ -61,7 +61,7 @@ public class ARConsoleButton : MonoBehaviour {
 		if (arConsoleManager.DefaultHighlightButtonPrefab) {
 			hightlightButtonObject = (GameObject) Instantiate(arConsoleManager.DefaultHighlightButtonPrefab, transform.position, arConsoleManager.DefaultHighlightButtonPrefab.transform.rotation);
 			// The highlight is raised by 3 units above the marker so it floats above the button.
-			hightlightButtonObject.transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y + 3.0f, transform.localPosition.z);
+			hightlightButtonObject.transform.position = new Vector3(transform.position.x, transform.position.y + 3.0f, transform.position.z);
 			hightlightButtonObject.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
 			hightlightButtonObject.transform.parent = transform;
 		}
@@ -103,7 +103,8 @@ public class ARConsoleButton : MonoBehaviour {
 	public void UpdateStateDependentAppearance() {
 		// The button shows only while the whole console is active.
 		buttonObject.SetActive(arConsoleManager.ConsoleActive && ButtonActive);
-		hightlightButtonObject.SetActive(arConsoleManager.ConsoleActive && Highlighted);
+		if (hightlightButtonObject)
+			hightlightButtonObject.SetActive(arConsoleManager.ConsoleActive && Highlighted);
 		
 		// Half transparent only for a covered button that has stood still; otherwise fully opaque.
 		if (pushable && pushed) {
@@ -141,7 +142,7 @@ public class ARConsoleButton : MonoBehaviour {
 			}
 		}
 		
-		if (Highlighted) {
+		if (Highlighted && hightlightButtonObject) {
 			hightlightButtonObject.transform.Rotate(Vector3.up, Time.deltaTime * 250.0f);
 		}
 	}

@@ -111,5 +111,8 @@ public class StartTests {
 		Assert.Equal(1f, AudioListener.volume);
 		Play.Run(Press("ToggleCalibration") + "hide origin\nwait 0.5");
 		Assert.True(AR.OriginMarkerFound && game.PlayField.gameObject.activeInHierarchy);
+		Play.StartGame(() => Scene.Set(Play.All<ARConsoleManager>()[0], "defaultHighlightButtonPrefab", null));
+		Play.Run(Play.Console(-18) + "wait 1.2\n" + Press("ToggleSpeaker"));
+		Assert.Equal(0f, AudioListener.volume);
 	}
 }
