@@ -194,9 +194,9 @@ public class EnemyEntity : LaserReceiverMonoBehaviour
 
 		if (this.dead) {
 
-			// Destruction waits for both the particles to finish and the fade-out to end; a dead
-			// enemy without a particle system is destroyed in Die instead.
-			if (this.particleSystem != null && !this.particleSystem.isPlaying && !this.stillFadingOut) {
+			// Destruction waits for both the particles, if any, to finish and the fade-out to end;
+			// a dead enemy with neither is destroyed in Die instead.
+			if ((this.particleSystem == null || !this.particleSystem.isPlaying) && !this.stillFadingOut) {
 
 				// destroy the whole prefab gameobject
 

@@ -62,7 +62,12 @@ public class GameRuleTests {
 
 	[Fact]
 	public void ColourDamageFollowsSharedComponents() {
-		Play.StartGame();
+		// Trails without a particle system: the dead enemy must still go once it has faded out.
+		Play.StartGame(() => {
+			GameObject trail = new GameObject("Trail");
+			Engine.MakePrefab(trail);
+			Scene.Set(Play.All<EnemyFactory>()[0], "enemySpeedPrefabs", new[] { trail });
+		});
 		EnemyEntity enemy = Play.All<EnemyFactory>()[0].Spawn(new Vector3(0, 0, 4), 0, 1, FlexibleColor.AB);
 		Play.Run("wait 2.1");
 		Func<FlexibleColor, float> damage = colour => {
@@ -74,6 +79,9 @@ public class GameRuleTests {
 		Assert.Equal(0.5f, damage(FlexibleColor.A), 3);
 		Assert.Equal(0.5f, damage(FlexibleColor.ABC), 3);
 		Assert.Equal(0f, damage(FlexibleColor.C), 3);
+		enemy.LaserHit(new LaserThread(Vector3.zero, Vector3.forward, 1000, FlexibleColor.AB, null), new RaycastHit());
+		Play.Run("wait 1");
+		Assert.DoesNotContain(enemy, Play.All<EnemyEntity>());
 		Assert.Contains("Unknown color", Assert.Throws<Exception>(() => Play.Game.GetColor(FlexibleColor.None)).Message);
 	}
 
