@@ -54,8 +54,7 @@ public class EnemySpawnerPlanned : MonoBehaviour
 
 			EnemyWaveInfo wave = new EnemyWaveInfo ();
 
-			// The multiplier scales this wave's gap, but the running time below adds the unscaled
-			// gap.
+			// The multiplier scales this wave's gap, and the running time below goes on from here.
 			wave.SpawnTime = previousWaveSpawnTime + plannedWave.TimeGapToLastWave * this.timeGapToLastWaveMultiplier;
 
 			wave.NumberOfEntities = plannedWave.NumberOfEntities;
@@ -76,7 +75,7 @@ public class EnemySpawnerPlanned : MonoBehaviour
 
 			this.enemyWaveQueue.AddWaveBack(wave);
 			
-			previousWaveSpawnTime += plannedWave.TimeGapToLastWave;
+			previousWaveSpawnTime = wave.SpawnTime;
 			
 			// calculate the number of enemy spawns
 

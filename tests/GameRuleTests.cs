@@ -30,7 +30,7 @@ public class GameRuleTests {
 		List<EnemyWaveInfo> waves = (List<EnemyWaveInfo>)Look.Field(Play.All<EnemyWaveQueue>()[0], "enemyWaves");
 		Assert.Equal(new[] { 4f, 1.5f, 2f }, waves.Select(w => w.DistanceOnLine));
 		Assert.Equal(new[] { 1f, 1f, 1.5f }, waves.Select(w => w.SwarmRadius));
-		Assert.Equal(new[] { 10f, 35f, 50f }, waves.Select(w => w.SpawnTime));
+		Assert.Equal(new[] { 10f, 40f, 70f }, waves.Select(w => w.SpawnTime));
 	}
 
 	[Fact]
