@@ -147,11 +147,11 @@ public class MarkerObject : MonoBehaviour {
 
 		UpdateState();
 
-		// The helper is a child, yet it is given the detected local pose as a world pose, so it
-		// shows where the marker really lies when that pose is not allowed.
+		// The helper is a child, but it is given the detected world pose, so it shows where the
+		// marker really lies when that pose is not allowed.
 		if (correctIllegalPositionHelper && correctIllegalPositionHelper.activeSelf) {
-			correctIllegalPositionHelper.transform.position = DetectedLocalPosition;
-			correctIllegalPositionHelper.transform.rotation = DetectedLocalRotation;
+			correctIllegalPositionHelper.transform.position = newTransform.position;
+			correctIllegalPositionHelper.transform.rotation = newTransform.rotation;
 		}
 	}
 
@@ -189,6 +189,7 @@ public class MarkerObject : MonoBehaviour {
 	public void MakeUnrequired() {
 		Required = false;
 
+		DeactivateMoveableInRadiusIfActive();
 		UpdateState();
 	}
 
@@ -230,7 +231,7 @@ public class MarkerObject : MonoBehaviour {
 		MoveableCenter = transform.localPosition;
 		MoveableRadius = radius;
 
-		if (markerMovementCircleLegal == null) {
+		if (markerMovementCircleLegal == null && markerMovementCircleIllegal == null && markerMovementPerimeter == null) {
 			if (markerMovementCircleLegalPrefab) {
 				markerMovementCircleLegal = (GameObject) Instantiate(markerMovementCircleLegalPrefab,
 					Vector3.zero, transform.rotation);

@@ -60,6 +60,8 @@ public class MarkerRuleTests {
 		Assert.Equal(MarkerState.Recognized, button.State);
 		Play.Run("show IncrementSize -3 -16.5\nwait 0.1");
 		Assert.Equal(MarkerState.IllegalPosition, button.State);
+		button.MakeUnrequired();
+		Assert.Equal(MarkerState.Recognized, button.State);
 		Assert.Throws<Exception>(() => Marker("mirror").SetImmovable());
 	}
 
