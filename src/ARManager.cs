@@ -245,9 +245,9 @@ public class ARManager : MonoBehaviour {
 
 	void Update() {
 		if (!Initialized) {
-			// While the webcam is refused, any held mouse button restarts authorization, as the
-			// OnGUI prompt says.
-			if (DeniedWebcam && Input.GetMouseButton(0))
+			// While the webcam is refused, a click restarts authorization, as the OnGUI prompt
+			// says.
+			if (DeniedWebcam && Input.GetMouseButtonDown(0))
 				StartCoroutine(InitializeARManager());
 			return;
 		}

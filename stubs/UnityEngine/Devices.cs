@@ -22,7 +22,7 @@ namespace UnityEngine {
 		internal static void Clear() { pending.Clear(); down.Clear(); }
 
 		public static bool GetButtonDown(string buttonName) { return down.Contains(buttonName); }
-		public static bool GetMouseButton(int button) { return down.Contains("mouse " + button); }
+		public static bool GetMouseButtonDown(int button) { return down.Contains("mouse " + button); }
 	}
 
 	public enum UserAuthorization { WebCam = 1 }
