@@ -59,13 +59,15 @@ public class EnemyTests {
 
 	[Fact]
 	public void AnEnemyHitInItsColourDies() {
-		Play.StartGame();
+		StringWriter output = Play.StartGame();
 		Look.Until(3.05f);
 		Vector3 wizard = Play.Game.PlayField.BaseEntity.transform.position, toward = (Play.All<EnemyEntity>()[0].transform.position - wizard).normalized;
 		Func<float, string> at = d => string.Join(" ", new[] { wizard.x + toward.x * d, wizard.z + toward.z * d,
 			Mathf.Atan2(toward.x, toward.z) * Mathf.Rad2Deg }.Select(f => f.ToString(CultureInfo.InvariantCulture)));
 		Play.Run("show emitter " + at(2.5f) + "\nshow lens " + at(4) + "\nwait 1");
 		Assert.All(Play.All<EnemyEntity>(), e => Assert.Equal(1f, e.Health));
+		// A beam that passes what it hits (the fading-in enemies) goes on; no ray is traced again and again.
+		Assert.DoesNotContain("Reached hard limit", output.ToString());
 		Look.Until(5.9f);
 		Assert.Contains("killed/died/expected: 1/1/", Play.Game.PlayField.GetDebugString());
 		Look.Until(12);
