@@ -18,7 +18,7 @@ public class ARConsoleButton : MonoBehaviour {
 	GameObject buttonPrefab;
 	
 	GameObject buttonObject;
-	GameObject hightlightButtonObject;
+	GameObject highlightButtonObject;
 	
 	float timeNotMoved = 0.0f;
 	bool pushable = true;
@@ -59,11 +59,11 @@ public class ARConsoleButton : MonoBehaviour {
 		}
 		
 		if (arConsoleManager.DefaultHighlightButtonPrefab) {
-			hightlightButtonObject = (GameObject) Instantiate(arConsoleManager.DefaultHighlightButtonPrefab, transform.position, arConsoleManager.DefaultHighlightButtonPrefab.transform.rotation);
+			highlightButtonObject = (GameObject) Instantiate(arConsoleManager.DefaultHighlightButtonPrefab, transform.position, arConsoleManager.DefaultHighlightButtonPrefab.transform.rotation);
 			// The highlight is raised by 3 units above the marker so it floats above the button.
-			hightlightButtonObject.transform.position = new Vector3(transform.position.x, transform.position.y + 3.0f, transform.position.z);
-			hightlightButtonObject.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
-			hightlightButtonObject.transform.parent = transform;
+			highlightButtonObject.transform.position = new Vector3(transform.position.x, transform.position.y + 3.0f, transform.position.z);
+			highlightButtonObject.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
+			highlightButtonObject.transform.parent = transform;
 		}
 	}
 	
@@ -76,7 +76,7 @@ public class ARConsoleButton : MonoBehaviour {
 		markerObject.MakeRequired(false);
 		markerObject.EventPositionChanged += ButtonPositionChanged;
 		markerObject.EventDetectionStarted += DetectionStarted;
-		markerObject.EventDetectionEnded += DetectionEndet;
+		markerObject.EventDetectionEnded += DetectionEnded;
 		
 		UpdateStateDependentAppearance();
 	}
@@ -89,7 +89,7 @@ public class ARConsoleButton : MonoBehaviour {
 		UpdateStateDependentAppearance();
 	}
 	
-	void DetectionEndet(MarkerObject markerObject) {
+	void DetectionEnded(MarkerObject markerObject) {
 		// Losing sight of the marker means a hand covers it, which counts as a press.
 		pushed = true;
 		UpdateStateDependentAppearance();
@@ -103,8 +103,8 @@ public class ARConsoleButton : MonoBehaviour {
 	public void UpdateStateDependentAppearance() {
 		// The button shows only while the whole console is active.
 		buttonObject.SetActive(arConsoleManager.ConsoleActive && ButtonActive);
-		if (hightlightButtonObject)
-			hightlightButtonObject.SetActive(arConsoleManager.ConsoleActive && Highlighted);
+		if (highlightButtonObject)
+			highlightButtonObject.SetActive(arConsoleManager.ConsoleActive && Highlighted);
 		
 		// Half transparent only for a covered button that has stood still; otherwise fully opaque.
 		if (pushable && pushed) {
@@ -142,8 +142,8 @@ public class ARConsoleButton : MonoBehaviour {
 			}
 		}
 		
-		if (Highlighted && hightlightButtonObject) {
-			hightlightButtonObject.transform.Rotate(Vector3.up, Time.deltaTime * 250.0f);
+		if (Highlighted && highlightButtonObject) {
+			highlightButtonObject.transform.Rotate(Vector3.up, Time.deltaTime * 250.0f);
 		}
 	}
 }

@@ -280,7 +280,7 @@ public class ARManager : MonoBehaviour {
 				// Set unrotated transform
 				markerSystem.setMarkerTransformGlobal(originMarkerId, originMarkerTransformUnrotated);
 				// Copy transform to acutal object and rotate afterwards
-				originMarkerObject.transform.CopyPositionAndRotatationFrom(originMarkerTransformUnrotated);
+				originMarkerObject.transform.CopyPositionAndRotationFrom(originMarkerTransformUnrotated);
 				originMarkerObject.transform.CorrectAlignment();
 			} else {
 				// Origin marker not found

@@ -268,7 +268,7 @@ public class MarkerObject : MonoBehaviour {
 
 		// Scale is the marker circle size plus the allowed radius, e.g. size 0.5 with radius 2
 		// gives 2.5.
-		float markerMovementPermiterDiameter = markerMovementCircleRadius + radius;
+		float markerMovementPerimeterDiameter = markerMovementCircleRadius + radius;
 
 		if (markerMovementCircleLegal != null) {
 			markerMovementCircleLegal.SetActive(true);
@@ -282,8 +282,8 @@ public class MarkerObject : MonoBehaviour {
 			markerMovementPerimeter.SetActive(true);
 			markerMovementPerimeter.transform.localPosition = MoveableCenter.Value;
 			markerMovementPerimeter.transform.localScale = new Vector3(
-				markerMovementPermiterDiameter, markerMovementPerimeter.transform.localScale.y,
-				markerMovementPermiterDiameter
+				markerMovementPerimeterDiameter, markerMovementPerimeter.transform.localScale.y,
+				markerMovementPerimeterDiameter
 			);
 		}
 

@@ -19,7 +19,7 @@ public static class UnityHelper {
 	/// <summary>
 	/// Copies the world position and rotation of source.
 	/// </summary>
-	public static void CopyPositionAndRotatationFrom(this Transform transform, Transform source) {
+	public static void CopyPositionAndRotationFrom(this Transform transform, Transform source) {
 		transform.position = source.position;
 		transform.rotation = source.rotation;
 	}
