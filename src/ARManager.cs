@@ -178,7 +178,7 @@ public class ARManager : MonoBehaviour {
 			// Origin marker
 			originMarkerId = markerSystem.addARMarker(
 				new System.IO.StreamReader(new System.IO.MemoryStream(originMarkerPattern.bytes)),
-				markerResolution, markerEdgePercentage, (double)markerSizeMultiplier);
+				markerResolution, markerEdgePercentage, markerSizeMultiplier);
 
 			string originMarkerName = "OriginMarker";
 			string originPlaneName = "OriginPlane";
@@ -203,7 +203,7 @@ public class ARManager : MonoBehaviour {
 				// Add marker
 				int markerId = markerSystem.addARMarker(
 					new System.IO.StreamReader(new System.IO.MemoryStream(markerModelPair.MarkerPattern.bytes)),
-					markerResolution, markerEdgePercentage, (double)(markerModelPair.MarkerSize * markerSizeMultiplier));
+					markerResolution, markerEdgePercentage, markerModelPair.MarkerSize * markerSizeMultiplier);
 
 				// Add model
 				MarkerObject markerObject = (MarkerObject)Instantiate(markerModelPair.ModelPrefab);

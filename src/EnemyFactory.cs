@@ -114,9 +114,7 @@ public class EnemyFactory : MonoBehaviour
 	/// </summary>
 	public Vector3 GetRandomPosition(float distance) {
 	
-		Vector3 position;
-		
-		position = new Vector3();
+		Vector3 position = new Vector3();
 		
 		Vector2 playFieldSize = this.gameManager.PlayField.Size;
 		

@@ -29,7 +29,7 @@ internal class Floor : MonoBehaviour
 			
 			// change the color's alpha
 			
-			foreach (Renderer renderer in base.GetComponentsInChildren<Renderer>()) {
+			foreach (Renderer renderer in this.GetComponentsInChildren<Renderer>()) {
 				
 				Color color = renderer.material.color;
 				
@@ -57,7 +57,7 @@ internal class Floor : MonoBehaviour
 			
 			// set visibility
 			
-			foreach (Renderer renderer in base.GetComponentsInChildren<Renderer>()) {
+			foreach (Renderer renderer in this.GetComponentsInChildren<Renderer>()) {
 				
 				renderer.enabled = this._shown;
 			}

@@ -486,9 +486,8 @@ public class GameManager : MonoBehaviour
     
     public string GetDebugString()
     {
-        string result = "Control Markers: " + playField.UsedControlMarkers
+        return "Control Markers: " + playField.UsedControlMarkers
                 + "/" + playField.AllowedControlMarkers + "\n" + currentState.GetDebugString();
-        return result;
     }
 
     public static GameManager FindInstance()

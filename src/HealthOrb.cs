@@ -24,9 +24,8 @@ public class HealthOrb : MonoBehaviour
 
     public void UpdatePosition()
     {
-        float time = Time.time;
         Vector3 position = new Vector3();
-        float angle = BaseAngle + time * BaseEntity.HealthOrbRotationSpeed;
+        float angle = BaseAngle + Time.time * BaseEntity.HealthOrbRotationSpeed;
         position.x = Mathf.Cos(angle) * BaseEntity.HealthOrbDistance;
         position.z = Mathf.Sin(angle) * BaseEntity.HealthOrbDistance;
         // The bob frequency is the orbit angle scaled by the multiplier, e.g. a multiplier of 3

@@ -70,7 +70,7 @@ public class LaserEmitter : MonoBehaviour, ILaserEmitter {
 
 	private void CalculateLaserThread(LaserThread laserThread, ref int hardLimit) {
 		while (true) {
-			if ((hardLimit -= 1) < 0) {
+			if (--hardLimit < 0) {
 				// Logs only once; later calls go further below zero and return silently.
 				if (hardLimit == -1) {
 					Debug.LogError("Reached hard limit for calculating laser thread; aborting.");
@@ -95,7 +95,7 @@ public class LaserEmitter : MonoBehaviour, ILaserEmitter {
 			foreach (RaycastHit hit in hits) {
 				Transform parentTransform = hit.transform;
 
-				var entity = default(Entity);
+				Entity entity = null;
 				// Walks up the parents so a hit on a child collider finds the Entity above it.
 				while (entity == null && parentTransform != null) {
 					entity = parentTransform.GetComponent<Entity>();

@@ -81,8 +81,7 @@ class PrismEntity : LaserReceiverMonoBehaviour
         
         if (hasA)
         {
-            float angleRad = normalizedYawRad;
-            Vector3 direction = transform.TransformDirection(Mathf.Cos(angleRad), 0, Mathf.Sin(angleRad));
+            Vector3 direction = transform.TransformDirection(Mathf.Cos(normalizedYawRad), 0, Mathf.Sin(normalizedYawRad));
             laserThread.AddThread(centerPosition, direction, laserThread.Power, FlexibleColor.A, entity);
         }
         
@@ -95,8 +94,7 @@ class PrismEntity : LaserReceiverMonoBehaviour
         
         if (hasB)
         {
-            float angleRad = normalizedYawRad;
-            Vector3 direction = transform.TransformDirection(Mathf.Cos(angleRad), 0, Mathf.Sin(angleRad));
+            Vector3 direction = transform.TransformDirection(Mathf.Cos(normalizedYawRad), 0, Mathf.Sin(normalizedYawRad));
             laserThread.AddThread(centerPosition, direction, laserThread.Power, FlexibleColor.B, entity);
         }
 
@@ -107,8 +105,7 @@ class PrismEntity : LaserReceiverMonoBehaviour
             
         if (hasC)
         {
-            float angleRad = normalizedYawRad;
-            Vector3 direction = transform.TransformDirection(Mathf.Cos(angleRad), 0, Mathf.Sin(angleRad));
+            Vector3 direction = transform.TransformDirection(Mathf.Cos(normalizedYawRad), 0, Mathf.Sin(normalizedYawRad));
             laserThread.AddThread(centerPosition, direction, laserThread.Power, FlexibleColor.C, entity);
         }
         
