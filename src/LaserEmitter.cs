@@ -19,7 +19,7 @@ public class LaserEmitter : MonoBehaviour, ILaserEmitter {
 		public FlexibleColor Color;
 
 		public LaserData()
-			: this(Vector3.zero, new Vector3(0, 0, 1), 1, FlexibleColor.ABC) {
+			: this(Vector3.zero, Vector3.forward, 1, FlexibleColor.ABC) {
 		}
 
 		public LaserData(Vector3 localPosition, Vector3 localDirection, float power = 1,

@@ -24,7 +24,7 @@ public class SingleLaserEmitterEntity : MonoBehaviour
         LaserEmitter.LaserData data = new LaserEmitter.LaserData();
         
         data.LocalPosition = transform.InverseTransformPoint(laserStartPoint.position);
-        data.LocalDirection = transform.InverseTransformDirection(laserStartPoint.TransformDirection(0,0,1));
+        data.LocalDirection = transform.InverseTransformDirection(laserStartPoint.TransformDirection(Vector3.forward));
         data.Power = laserPower;
         data.Color = laserColor;
 
