@@ -11,13 +11,18 @@ internal class BaseEntityController : AbstractEntityController
 	
 	protected void Start() {
 			
+		this.GameStartedListener();
+
+		// Each new play field has its own base, so the one to control is looked up again.
+		this.gameManager.EventGameStarted += this.GameStartedListener;
+	}
+
+	private void GameStartedListener() {
+
 		this.controllableEntity = this.gameManager.PlayField.BaseEntity.GetComponent<ControllableEntity>();
 	}
 
 	protected override void Update() {
-
-		// Looked up each frame, so the base of a new play field is controlled after a restart.
-		this.controllableEntity = this.gameManager.PlayField.BaseEntity.GetComponent<ControllableEntity>();
 
 		// Skipping base.Update here also means InUse and the target pose are not updated.
 		if (this.onlyMoveWhileMarkerIsAcknowledged && !this.controlMarker.Acknowledged) {
