@@ -79,12 +79,6 @@ public class LaserEmitter : MonoBehaviour, ILaserEmitter {
 			}
 
 			RaycastHit[] hits = Physics.RaycastAll(laserThread.CurrentPosition, laserThread.CurrentDirection);
-			if (hits.Length == 0) {
-				laserThread.AddPosition(
-					(laserThread.CurrentPosition + laserThread.CurrentDirection * 100),
-					Vector3.zero);
-				break;
-			}
 
 			// RaycastAll returns hits in no fixed order, so they are sorted nearest first.
 			System.Array.Sort(hits, delegate (RaycastHit hit1, RaycastHit hit2) {
@@ -109,7 +103,7 @@ public class LaserEmitter : MonoBehaviour, ILaserEmitter {
 				if (stopped = entity.LaserHit(laserThread, hit)) break;
 			}
 
-			// A beam that no hit stopped carries on past them all, as if nothing was hit.
+			// A beam that nothing hit, or no hit stopped, carries on 100 units and ends there.
 			if (!stopped) laserThread.AddPosition(laserThread.CurrentPosition + laserThread.CurrentDirection * 100, Vector3.zero);
 
 			// Otherwise a receiver that set a new position and direction continues the trace from
